@@ -156,7 +156,7 @@ public class QmInspectService : QmBaseBillService<QmInspect>, IDynamicApiControl
                 // and entry. Its result is written back, or null when none is found, which clears
                 // the entry's first-article result.
                 var lastDoc = Rep.AsQueryable()
-                    .Where(u => u.BusinessType == QmInspectBusinessType.FirstArticle && u.DocumentStatus == DocumentStatus.Audit)
+                    .Where(u => u.BusinessType == QmInspectBusinessType.FirstArticle && u.DocumentStatus == DocumentStatus.Audited)
                     .Where(u => u.SrcBillKey == "PrdMi" && u.SrcBillId == entity.SrcBillId &&
                                 u.SrcBillEntryId == entity.SrcBillEntryId).OrderByDescending(u => u.CreateTime)
                     .First();

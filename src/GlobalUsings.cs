@@ -1,0 +1,11 @@
+global using Admin.NET.Core;
+global using Furion;
+global using Furion.DependencyInjection;
+global using Furion.DynamicApiController;
+global using Furion.FriendlyException;
+global using Lanvirex.Application.Model;
+global using Lanvirex.Core.Entity;
+global using Lanvirex.Core.Enum;
+global using Lanvirex.Core.Extension;
+global using SqlSugar;
+global using Yitter.IdGenerator;
