@@ -3,6 +3,7 @@ global using Furion;
 global using Furion.DependencyInjection;
 global using Furion.DynamicApiController;
 global using Furion.FriendlyException;
+global using Lanvirex.Application.Erp.Barcode.Dto;
 global using Lanvirex.Application.Model;
 global using Lanvirex.Core.Entity;
 global using Lanvirex.Core.Enum;
