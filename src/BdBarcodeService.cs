@@ -44,8 +44,6 @@ public class BdBarcodeService : ITransient
         foreach (var change in changes)
         {
             var barcode = barcodes[change.BarcodeId];
-            if (change.Id == 0) change.Id = YitIdHelper.NextId();
-            change.CreateTime ??= DateTime.Now;
             change.PreStatus = barcode.Status;
             change.PreQty = barcode.Qty;
             change.SrcWhAreaId ??= barcode.WhAreaId;

@@ -31,11 +31,7 @@ public abstract class BdBaseBarcodeBuildService
                    ?? throw Oops.Oh(L.Text["条码编码规则[{0}]不存在", modelKey]);
         var barcodes = CreateNewBarcodes(modelKey, comboIds);
         foreach (var barcode in barcodes)
-        {
-            if (barcode.Id == 0) barcode.Id = YitIdHelper.NextId();
-            barcode.CreateTime ??= DateTime.Now;
             barcode.Barcode = rule.Prefix + (++rule.LastSerialNo).ToString().PadLeft(rule.SerialLength, '0');
-        }
 
         BarcodeCodeRuleRep.Update(rule);
         BarcodeCodeRuleRep.Change<BdBarcode>().InsertRange(barcodes);

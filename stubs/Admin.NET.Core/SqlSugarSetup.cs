@@ -74,6 +74,7 @@ public static class SqlSugarSetup
     /// <summary>Registers the SqlSugarScope and the repositories; makes the tables of every [SugarTable] class when EnableInitDb.</summary>
     public static IServiceCollection AddSqlSugar(this IServiceCollection services, params Assembly[] assemblies)
     {
+        YitIdHelper.SetIdGenerator(new IdGeneratorOptions(1));
         var configs = App.GetOptions<DbConnectionOptions>().ConnectionConfigs;
         var db = new SqlSugarScope(configs.Select(c => new ConnectionConfig
         {

@@ -51,7 +51,14 @@ public class AppFixture : IDisposable
     private static async Task<(int, JToken)> Read(HttpResponseMessage response)
     {
         var text = await response.Content.ReadAsStringAsync();
-        return ((int)response.StatusCode, text.Length == 0 ? null : JToken.Parse(text));
+        try
+        {
+            return ((int)response.StatusCode, text.Length == 0 ? null : JToken.Parse(text));
+        }
+        catch (JsonReaderException)
+        {
+            return ((int)response.StatusCode, text);
+        }
     }
 
     public void Dispose()
