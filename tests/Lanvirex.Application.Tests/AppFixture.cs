@@ -37,6 +37,12 @@ public class AppFixture : IDisposable
     public HttpClient Client { get; }
     public ISqlSugarClient Db { get; }
 
+    public T Insert<T>(T row) where T : class, new()
+    {
+        Db.Insertable(row).ExecuteCommand();
+        return row;
+    }
+
     public async Task<(int Status, JToken Body)> Get(string url)
     {
         return await Read(await Client.GetAsync(url));

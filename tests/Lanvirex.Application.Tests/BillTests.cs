@@ -13,18 +13,12 @@ public class BillTests : IClassFixture<AppFixture>
         _app = app;
     }
 
-    private T Insert<T>(T row) where T : class, new()
-    {
-        _app.Db.Insertable(row).ExecuteCommand();
-        return row;
-    }
-
     [Fact]
     public async Task InspectBillIsAddedPagedAuditedAndUnaudited()
     {
-        var material = Insert(new BdMaterial { Number = "M-01", Name = "Shaft" });
-        var unit = Insert(new BdUnit { Number = "PCS", Name = "Piece" });
-        var barcode = Insert(new BdBarcode { Barcode = "B-QM-1", Status = BdBarcodeStatus.Stock, Qty = 10 });
+        var material = _app.Insert(new BdMaterial { Number = "M-01", Name = "Shaft" });
+        var unit = _app.Insert(new BdUnit { Number = "PCS", Name = "Piece" });
+        var barcode = _app.Insert(new BdBarcode { Barcode = "B-QM-1", Status = BdBarcodeStatus.Stock, Qty = 10 });
 
         var (_, id) = await _app.Post("api/qmInspect/add", new
         {
@@ -51,8 +45,8 @@ public class BillTests : IClassFixture<AppFixture>
     [Fact]
     public async Task AuditRefusesBillsWithoutResultOrUnbalanced()
     {
-        var noResult = Insert(new QmInspect { BillNo = "QM-NR", InspectQty = 1, QualifiedQty = 1 });
-        var unbalanced = Insert(new QmInspect { BillNo = "QM-UB", InspectQty = 10, QualifiedQty = 5, InspectResult = QmInspectResult.Qualified });
+        var noResult = _app.Insert(new QmInspect { BillNo = "QM-NR", InspectQty = 1, QualifiedQty = 1 });
+        var unbalanced = _app.Insert(new QmInspect { BillNo = "QM-UB", InspectQty = 10, QualifiedQty = 5, InspectResult = QmInspectResult.Qualified });
 
         var (_, results) = await _app.Post("api/qmInspect/audit", new { ids = new[] { noResult.Id, unbalanced.Id } });
 
@@ -66,10 +60,10 @@ public class BillTests : IClassFixture<AppFixture>
     [Fact]
     public async Task FirstArticleAuditWritesTheOrderEntryResultAndStatus()
     {
-        var mi = Insert(new PrdMi { BillNo = "MI-1" });
+        var mi = _app.Insert(new PrdMi { BillNo = "MI-1" });
         var entry = new PrdMiEntry { EntryId = 9001, Id = mi.Id, Seq = 1 };
         _app.Db.Insertable(entry).ExecuteCommand();
-        var bill = Insert(new QmInspect
+        var bill = _app.Insert(new QmInspect
         {
             BillNo = "QM-FA", BusinessType = QmInspectBusinessType.FirstArticle, InspectQty = 1, QualifiedQty = 1,
             InspectResult = QmInspectResult.Qualified, SrcBillKey = "PrdMi", SrcBillId = mi.Id, SrcBillEntryId = entry.EntryId
@@ -87,8 +81,8 @@ public class BillTests : IClassFixture<AppFixture>
     [Fact]
     public async Task StartWorkRecordIsAddedPagedUpdatedAndDeletedUnlessReported()
     {
-        var dispatch = Insert(new PrdDispatch { BillNo = "DP-1", IsStarted = true });
-        var emp = Insert(new BdEmployee { Number = "E1", Name = "Li" });
+        var dispatch = _app.Insert(new PrdDispatch { BillNo = "DP-1", IsStarted = true });
+        var emp = _app.Insert(new BdEmployee { Number = "E1", Name = "Li" });
 
         var (_, id) = await _app.Post("api/prdOperStartWork/add", new { dispatchId = dispatch.Id, operEmpId = emp.Id, startTime = "2026-01-02T08:00:00" });
         var (_, page) = await _app.Post("api/prdOperStartWork/page", new { searchValues = new Dictionary<string, string[]> { ["DispatchBillNo"] = ["DP-1"] } });

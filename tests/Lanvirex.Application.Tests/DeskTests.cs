@@ -15,15 +15,9 @@ public class DeskTests : IClassFixture<AppFixture>
         _app = app;
     }
 
-    private T Insert<T>(T row) where T : class, new()
-    {
-        _app.Db.Insertable(row).ExecuteCommand();
-        return row;
-    }
-
     private QmInspectItem AddItem(string name, QmInspectBusinessType businessType, QmInspectBindType bindType, long? materialId = null, long? groupId = null, long? operId = null)
     {
-        var item = Insert(new QmInspectItem { Name = name, BusinessType = businessType, BindType = bindType, MaterialId = materialId, MaterialGroupId = groupId, OperId = operId });
+        var item = _app.Insert(new QmInspectItem { Name = name, BusinessType = businessType, BindType = bindType, MaterialId = materialId, MaterialGroupId = groupId, OperId = operId });
         _app.Db.Insertable(new QmInspectItemEntry { EntryId = item.Id + 1, Id = item.Id, Seq = 1, InspectChildItem = name + "-size" }).ExecuteCommand();
         item.Entries = [new QmInspectItemEntry { EntryId = item.Id + 1 }];
         return item;
@@ -33,10 +27,10 @@ public class DeskTests : IClassFixture<AppFixture>
     public async Task GetInspectItemChoosesTheBindingByPrecedence()
     {
         const QmInspectBusinessType type = QmInspectBusinessType.ProcessCheck;
-        var material = Insert(new BdMaterial { Name = "Gear", MaterialGroupId = 77 });
-        var grouped = Insert(new BdMaterial { Name = "Gear2", MaterialGroupId = 77 });
-        var lone = Insert(new BdMaterial { Name = "Lone" });
-        var oper = Insert(new EngOper { Name = "Turning" });
+        var material = _app.Insert(new BdMaterial { Name = "Gear", MaterialGroupId = 77 });
+        var grouped = _app.Insert(new BdMaterial { Name = "Gear2", MaterialGroupId = 77 });
+        var lone = _app.Insert(new BdMaterial { Name = "Lone" });
+        var oper = _app.Insert(new EngOper { Name = "Turning" });
         AddItem("byOperMaterial", type, QmInspectBindType.BindOperMaterial, material.Id, operId: oper.Id);
         AddItem("byOper", type, QmInspectBindType.BindOper, operId: oper.Id);
         AddItem("byMaterial", type, QmInspectBindType.BindMaterial, material.Id);
@@ -71,14 +65,14 @@ public class DeskTests : IClassFixture<AppFixture>
     public async Task DefectReasonsListTheirEnabledProcesses()
     {
         _app.Db.Insertable(new QmInspectItemReasonEntry { EntryId = 5001, Id = 1, RelEntryId = 4001, DefectReasonTypeId = 9 }).ExecuteCommand();
-        var scratch = Insert(new QmDefectReason { Name = "Scratch", DefectTypeId = 9 });
-        var dent = Insert(new QmDefectReason { Name = "Dent", DefectTypeId = 9 });
-        var other = Insert(new QmDefectReason { Name = "Other", DefectTypeId = 8 });
-        Insert(new QmDefectProcess { Name = "Rework", DefectReasonId = scratch.Id });
-        Insert(new QmDefectProcess { Name = "Scrap", DefectReasonId = scratch.Id });
-        Insert(new QmDefectProcess { Name = "Old", DefectReasonId = scratch.Id, IsForbid = true });
-        Insert(new QmDefectProcess { Name = "Polish", DefectReasonId = dent.Id });
-        Insert(new QmDefectProcess { Name = "Ignore", DefectReasonId = other.Id });
+        var scratch = _app.Insert(new QmDefectReason { Name = "Scratch", DefectTypeId = 9 });
+        var dent = _app.Insert(new QmDefectReason { Name = "Dent", DefectTypeId = 9 });
+        var other = _app.Insert(new QmDefectReason { Name = "Other", DefectTypeId = 8 });
+        _app.Insert(new QmDefectProcess { Name = "Rework", DefectReasonId = scratch.Id });
+        _app.Insert(new QmDefectProcess { Name = "Scrap", DefectReasonId = scratch.Id });
+        _app.Insert(new QmDefectProcess { Name = "Old", DefectReasonId = scratch.Id, IsForbid = true });
+        _app.Insert(new QmDefectProcess { Name = "Polish", DefectReasonId = dent.Id });
+        _app.Insert(new QmDefectProcess { Name = "Ignore", DefectReasonId = other.Id });
 
         var (_, reasons) = await _app.Get("api/qmInspectDesk/getDefectReasonAndProcess?inspectItemEntryId=4001");
 
@@ -96,7 +90,7 @@ public class DeskTests : IClassFixture<AppFixture>
     [InlineData("shipment", "出库通知单")]
     public async Task ScanFindsTheBillAndSubmitStoresAnAuditedInspection(string desk, string billName)
     {
-        var material = Insert(new BdMaterial { Number = "M-" + desk, Name = "Part" });
+        var material = _app.Insert(new BdMaterial { Number = "M-" + desk, Name = "Part" });
         var item = AddItem("desk-" + desk, QmInspectBusinessType.ProcessCheck, QmInspectBindType.BindMaterial, material.Id);
         var billNo = "DESK-" + desk;
         long billId, entryId;
@@ -105,29 +99,29 @@ public class DeskTests : IClassFixture<AppFixture>
         switch (desk)
         {
             case "firstArticle" or "inProcess":
-                billId = Insert(new PrdMi { BillNo = billNo, DocumentStatus = DocumentStatus.Audited, MaterialId = material.Id }).Id;
+                billId = _app.Insert(new PrdMi { BillNo = billNo, DocumentStatus = DocumentStatus.Audited, MaterialId = material.Id }).Id;
                 entryId = billId + 1;
                 _app.Db.Insertable(new PrdMiEntry { EntryId = entryId, Id = billId, Seq = 1, OperNo = 10 }).ExecuteCommand();
                 break;
             case "product":
                 billKey = "StkInNotice";
-                billId = Insert(new StkInNotice { BillNo = billNo, DocumentStatus = DocumentStatus.Audited }).Id;
+                billId = _app.Insert(new StkInNotice { BillNo = billNo, DocumentStatus = DocumentStatus.Audited }).Id;
                 entryId = billId + 1;
                 _app.Db.Insertable(new StkInNoticeEntry { EntryId = entryId, Id = billId, Seq = 1, MaterialId = material.Id, Qty = 4 }).ExecuteCommand();
                 break;
             case "receive":
-                billId = Insert(new StkReceive { BillNo = billNo, DocumentStatus = DocumentStatus.Audited }).Id;
+                billId = _app.Insert(new StkReceive { BillNo = billNo, DocumentStatus = DocumentStatus.Audited }).Id;
                 entryId = billId + 1;
                 _app.Db.Insertable(new StkReceiveEntry { EntryId = entryId, Id = billId, Seq = 1, MaterialId = material.Id, Qty = 4 }).ExecuteCommand();
                 break;
             default:
-                billId = Insert(new StkOutNotice { BillNo = billNo, DocumentStatus = DocumentStatus.Audited }).Id;
+                billId = _app.Insert(new StkOutNotice { BillNo = billNo, DocumentStatus = DocumentStatus.Audited }).Id;
                 entryId = billId + 1;
                 _app.Db.Insertable(new StkOutNoticeEntry { EntryId = entryId, Id = billId, Seq = 1, MaterialId = material.Id, Qty = 4 }).ExecuteCommand();
                 break;
         }
 
-        var barcode = Insert(new BdBarcode { Barcode = "BC-" + desk, Status = status, Qty = 4, SrcBillId = billId, SrcBillEntryId = entryId });
+        var barcode = _app.Insert(new BdBarcode { Barcode = "BC-" + desk, Status = status, Qty = 4, SrcBillId = billId, SrcBillEntryId = entryId });
 
         var (_, wrong) = await _app.Get($"api/qmInspectDesk/{desk}ScanCode?scanCode=NOPE");
         var (_, scanned) = await _app.Get($"api/qmInspectDesk/{desk}ScanCode?scanCode=BC-{desk}");
