@@ -58,7 +58,7 @@ public class BillTests : IClassFixture<AppFixture>
     }
 
     [Fact]
-    public async Task FirstArticleAuditWritesTheOrderEntryResultAndStatus()
+    public async Task FirstArticleAuditWritesTheOrderEntryResultAndUnauditRestoresThePreviousOne()
     {
         var mi = _app.Insert(new PrdMi { BillNo = "MI-1" });
         var entry = new PrdMiEntry { EntryId = 9001, Id = mi.Id, Seq = 1 };
@@ -69,13 +69,19 @@ public class BillTests : IClassFixture<AppFixture>
             InspectResult = QmInspectResult.Qualified, SrcBillKey = "PrdMi", SrcBillId = mi.Id, SrcBillEntryId = entry.EntryId
         });
 
+        _app.Insert(new QmInspect
+        {
+            BillNo = "QM-FA-OLD", BusinessType = QmInspectBusinessType.FirstArticle, DocumentStatus = DocumentStatus.Audited, CreateTime = DateTime.Now.AddDays(-1),
+            InspectResult = QmInspectResult.Unqualified, SrcBillKey = "PrdMi", SrcBillId = mi.Id, SrcBillEntryId = entry.EntryId
+        });
+
         await _app.Post("api/qmInspect/audit", new { ids = new[] { bill.Id } });
         var afterAudit = _app.Db.Queryable<PrdMi>().InSingle(mi.Id).FirstInspectStatus;
         await _app.Post("api/qmInspect/unAudit", new { ids = new[] { bill.Id } });
 
         Assert.Equal(QmInspectResult.Qualified, afterAudit);
-        Assert.Null(_app.Db.Queryable<PrdMiEntry>().InSingle(entry.EntryId).FirstInspectResult);
-        Assert.Null(_app.Db.Queryable<PrdMi>().InSingle(mi.Id).FirstInspectStatus);
+        Assert.Equal(QmInspectResult.Unqualified, _app.Db.Queryable<PrdMiEntry>().InSingle(entry.EntryId).FirstInspectResult);
+        Assert.Equal(QmInspectResult.Unqualified, _app.Db.Queryable<PrdMi>().InSingle(mi.Id).FirstInspectStatus);
     }
 
     [Fact]
