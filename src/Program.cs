@@ -1,4 +1,5 @@
 using Lanvirex.Application.SeedData;
+using Microsoft.Extensions.FileProviders;
 
 var builder = WebApplication.CreateBuilder(args);
 
@@ -8,6 +9,9 @@ builder.Services.AddQmCustomSeedData();
 builder.Services.AddStkCustomSeedData();
 
 var app = builder.Build();
+// Uploaded files (Upload:Path) are served at the site root, as the paths the desk hands back.
+var uploadPath = Directory.CreateDirectory(app.Configuration["Upload:Path"] ?? "wwwroot").FullName;
+app.UseStaticFiles(new StaticFileOptions { FileProvider = new PhysicalFileProvider(uploadPath) });
 app.UseInject();
 app.Run();
 

@@ -847,8 +847,8 @@ public class QmInspectDeskService : IDynamicApiController
                 u.Id,
                 u.BillNo,
                 u.OrderBillNo,
-                EntryId = new long?(),
-                Seq = new int?(),
+                EntryId = (long?)null,
+                Seq = (int?)null,
                 u.MaterialId,
                 u.UnitId,
                 u.BatchNo

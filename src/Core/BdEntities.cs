@@ -97,6 +97,22 @@ public class BdWhLoc : BdEntityBase
 }
 
 /// <summary>
+/// 部门
+/// </summary>
+[SugarTable("BdDepartment")]
+public class BdDepartment : BdEntityBase
+{
+}
+
+/// <summary>
+/// 设备
+/// </summary>
+[SugarTable("BdEquipment")]
+public class BdEquipment : BdEntityBase
+{
+}
+
+/// <summary>
 /// 工序
 /// </summary>
 [SugarTable("EngOper")]

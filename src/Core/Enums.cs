@@ -18,8 +18,8 @@ public enum QmInspectBusinessType
 {
     /// <summary>首件检验</summary>
     FirstArticle = 1,
-    /// <summary>制程首件</summary>
-    ProcessCheckFst = 2,
+    /// <summary>制程首件（与首件检验同值）</summary>
+    ProcessCheckFst = FirstArticle,
     /// <summary>制程检验</summary>
     ProcessCheck = 3,
     /// <summary>产线全检</summary>

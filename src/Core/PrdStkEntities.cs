@@ -68,7 +68,23 @@ public class PrdOperStartWork : EntityBase
     [Navigate(NavigateType.OneToOne, nameof(OperEmpId))]
     public BdEmployee OperEmp { get; set; }
     public long? OperReportId { get; set; }
+    [Navigate(NavigateType.OneToOne, nameof(OperReportId))]
+    public PrdOperReport OperReport { get; set; }
+    public long? DepartmentId { get; set; }
+    [Navigate(NavigateType.OneToOne, nameof(DepartmentId))]
+    public BdDepartment Department { get; set; }
+    public long? EquipmentId { get; set; }
+    [Navigate(NavigateType.OneToOne, nameof(EquipmentId))]
+    public BdEquipment Equipment { get; set; }
     public DateTime StartTime { get; set; }
+}
+
+/// <summary>
+/// 工序汇报单
+/// </summary>
+[SugarTable("PrdOperReport")]
+public class PrdOperReport : BillEntityBase
+{
 }
 
 /// <summary>

@@ -89,15 +89,19 @@ public class BillTests : IClassFixture<AppFixture>
     {
         var dispatch = _app.Insert(new PrdDispatch { BillNo = "DP-1", IsStarted = true });
         var emp = _app.Insert(new BdEmployee { Number = "E1", Name = "Li" });
+        var report = _app.Insert(new PrdOperReport { BillNo = "OR-1" });
+        var department = _app.Insert(new BdDepartment { Name = "Assembly" });
+        var equipment = _app.Insert(new BdEquipment { Number = "EQ1", Name = "Lathe" });
 
-        var (_, id) = await _app.Post("api/prdOperStartWork/add", new { dispatchId = dispatch.Id, operEmpId = emp.Id, startTime = "2026-01-02T08:00:00" });
+        var (_, id) = await _app.Post("api/prdOperStartWork/add", new { dispatchId = dispatch.Id, operEmpId = emp.Id, operReportId = report.Id, departmentId = department.Id, equipmentId = equipment.Id, startTime = "2026-01-02T08:00:00" });
         var (_, page) = await _app.Post("api/prdOperStartWork/page", new { searchValues = new Dictionary<string, string[]> { ["DispatchBillNo"] = ["DP-1"] } });
         await _app.Post("api/prdOperStartWork/update", new { id = (long)id, dispatchId = dispatch.Id, operEmpId = emp.Id, operReportId = 5, startTime = "2026-01-02T08:00:00" });
         var (refusedStatus, refused) = await _app.Post("api/prdOperStartWork/delete", new { ids = new[] { (long)id } });
         _app.Db.Updateable<PrdOperStartWork>().SetColumns(u => u.OperReportId == null).Where(u => u.Id == (long)id).ExecuteCommand();
         var (status, _) = await _app.Post("api/prdOperStartWork/delete", new { ids = new[] { (long)id } });
 
-        Assert.Equal("Li", (string)page["items"].Single()["OperEmpName"]);
+        var row = page["items"].Single();
+        Assert.Equal(["Li", "OR-1", "Assembly", "EQ1", "Lathe"], new[] { "OperEmpName", "OperReportBillNo", "DepartmentName", "EquipmentNumber", "EquipmentName" }.Select(u => (string)row[u]));
         Assert.Equal(400, refusedStatus);
         Assert.Equal("PrdOperStartWork1001", (string)refused["code"]);
         Assert.Contains("DP-1", (string)refused["message"]);

@@ -1,7 +1,5 @@
 using Lanvirex.Core.Entity;
 using Lanvirex.Core.Enum;
-using Microsoft.Extensions.Configuration;
-using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace Lanvirex.Application.Tests;
@@ -53,12 +51,11 @@ public class DeskTests : IClassFixture<AppFixture>
     [Fact]
     public async Task UploadImageStoresTheFileAndReturnsItsPath()
     {
-        var (_, paths) = await _app.Post("api/qmInspectDesk/uploadImage", new { imageList = new[] { Convert.ToBase64String([1, 2, 3]) } });
+        var (_, paths) = await _app.Post("api/qmInspectDesk/uploadImage", new { imageList = new[] { "data:image/png;base64," + Convert.ToBase64String([1, 2, 3]) } });
 
-        var folder = _app.Factory.Services.GetRequiredService<IConfiguration>()["Upload:Path"];
         var path = (string)paths[0];
         Assert.StartsWith($"upload/inspectResult/{DateTime.Now:yyyy}/", path);
-        Assert.Equal([1, 2, 3], File.ReadAllBytes(Path.Combine(folder, path)));
+        Assert.Equal([1, 2, 3], await _app.Client.GetByteArrayAsync(path));
     }
 
     [Fact]
@@ -85,26 +82,25 @@ public class DeskTests : IClassFixture<AppFixture>
     [Theory]
     [InlineData("firstArticle", "制令单")]
     [InlineData("inProcess", "制令单")]
-    [InlineData("product", "入库通知单")]
+    [InlineData("product", "入库通知单", "StkInNotice")]
+    [InlineData("product", "入库通知单", "PrdMi")]
     [InlineData("receive", "收货单")]
     [InlineData("shipment", "出库通知单")]
-    public async Task ScanFindsTheBillAndSubmitStoresAnAuditedInspection(string desk, string billName)
+    public async Task ScanFindsTheBillAndSubmitStoresAnAuditedInspection(string desk, string billName, string billKey = null)
     {
         var material = _app.Insert(new BdMaterial { Number = "M-" + desk, Name = "Part" });
         var item = AddItem("desk-" + desk, QmInspectBusinessType.ProcessCheck, QmInspectBindType.BindMaterial, material.Id);
-        var billNo = "DESK-" + desk;
+        var billNo = "DESK-" + desk + billKey;
         long billId, entryId;
-        string billKey = null;
         var status = desk is "firstArticle" or "inProcess" ? BdBarcodeStatus.Stock : BdBarcodeStatus.InventoryUnqualified;
-        switch (desk)
+        switch (billKey ?? desk)
         {
-            case "firstArticle" or "inProcess":
+            case "firstArticle" or "inProcess" or "PrdMi":
                 billId = _app.Insert(new PrdMi { BillNo = billNo, DocumentStatus = DocumentStatus.Audited, MaterialId = material.Id }).Id;
                 entryId = billId + 1;
                 _app.Db.Insertable(new PrdMiEntry { EntryId = entryId, Id = billId, Seq = 1, OperNo = 10 }).ExecuteCommand();
                 break;
-            case "product":
-                billKey = "StkInNotice";
+            case "StkInNotice":
                 billId = _app.Insert(new StkInNotice { BillNo = billNo, DocumentStatus = DocumentStatus.Audited }).Id;
                 entryId = billId + 1;
                 _app.Db.Insertable(new StkInNoticeEntry { EntryId = entryId, Id = billId, Seq = 1, MaterialId = material.Id, Qty = 4 }).ExecuteCommand();
@@ -121,10 +117,10 @@ public class DeskTests : IClassFixture<AppFixture>
                 break;
         }
 
-        var barcode = _app.Insert(new BdBarcode { Barcode = "BC-" + desk, Status = status, Qty = 4, SrcBillId = billId, SrcBillEntryId = entryId });
+        var barcode = _app.Insert(new BdBarcode { Barcode = "BC-" + desk + billKey, Status = status, Qty = 4, SrcBillId = billId, SrcBillEntryId = entryId });
 
         var (_, wrong) = await _app.Get($"api/qmInspectDesk/{desk}ScanCode?scanCode=NOPE");
-        var (_, scanned) = await _app.Get($"api/qmInspectDesk/{desk}ScanCode?scanCode=BC-{desk}");
+        var (_, scanned) = await _app.Get($"api/qmInspectDesk/{desk}ScanCode?scanCode=BC-{desk}{billKey}");
         var (submitStatus, _) = await _app.Post($"api/qmInspectDesk/{desk}Submit", new
         {
             billKey, billId, billEntryId = entryId, totalInspectQty = 4, totalSamplingQty = 2, totalUnqualifiedQty = 1,
@@ -144,5 +140,6 @@ public class DeskTests : IClassFixture<AppFixture>
         Assert.Equal("9.9", inspect.Entries.Single().InspectData1);
         Assert.Single(inspect.BarcodeEntries);
         Assert.Equal(BdBarcodeStatus.InspectNg, _app.Db.Queryable<BdBarcode>().InSingle(barcode.Id).Status);
+        Assert.Equal(desk == "firstArticle" ? QmInspectResult.Unqualified : null, _app.Db.Queryable<PrdMiEntry>().First(u => u.EntryId == entryId)?.FirstInspectResult);
     }
 }
