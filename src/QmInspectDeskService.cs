@@ -1142,10 +1142,9 @@ public class QmInspectDeskService : IDynamicApiController
                 throw Oops.Oh(L.Text["条码：{0} 非待检状态", barcode.Barcode]);
             }
 
-            // The bill comes from the barcode's source bill only, while the entry still prefers
-            // the last executed entry. Both must name one audited outbound notice entry for a row
-            // to match.
-            billId = barcode.SrcBillId;
+            // Bill and entry both prefer the last executed bill, else the source bill, so they
+            // name one audited outbound notice entry.
+            billId = barcode.LastExecBillId ?? barcode.SrcBillId;
             billEntryId = barcode.LastExecBillEntryId ?? barcode.SrcBillEntryId;
 
             barcodeInfoList.Add(new QmInspectDeskBarcodeInfo

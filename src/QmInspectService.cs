@@ -121,7 +121,8 @@ public class QmInspectService : QmBaseBillService<QmInspect>, IDynamicApiControl
     {
         base.OnAfterAudit(entity);
 
-        UpdateBarcodeInfo(entity);
+        if (entity.BarcodeEntries is { Count: > 0 })
+            UpdateBarcodeInfo(entity);
         if (entity.SrcBillKey == "PrdMi")
         {
             // Only first-article bills write their result onto the order entry whose EntryId

@@ -31,9 +31,9 @@ public static class QmCustomSeedDataSetup
     {
         // A provider is built from the collection while services are still being registered, so
         // the menu repository can be resolved before the application's own provider exists.
-        var serviceProvider = services.BuildServiceProvider();
-        // Rep is static and keeps this repository after the method returns, which is what
-        // AddFuncBtns relies on.
+        using var serviceProvider = services.BuildServiceProvider();
+        // Rep is static and holds this repository for AddFuncBtns; the provider is disposed when
+        // the method returns.
         Rep = serviceProvider.GetService<SqlSugarRepository<SysMenu>>();
 
         // 判读开启库初始化才执行

@@ -32,9 +32,9 @@ public static class StkCustomSeedDataSetup
     {
         // The provider is built from the collection during registration so the menu repository can
         // be resolved before the application's provider is ready.
-        var serviceProvider = services.BuildServiceProvider();
-        // Rep is a static shared by every method of this class and stays set after this call,
-        // which AddFuncBtns needs.
+        using var serviceProvider = services.BuildServiceProvider();
+        // Rep is a static shared by every method of this class, which AddFuncBtns needs; the
+        // provider is disposed when this call returns.
         Rep = serviceProvider.GetService<SqlSugarRepository<SysMenu>>();
 
         // 判读开启库初始化才执行

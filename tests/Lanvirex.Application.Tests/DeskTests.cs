@@ -86,11 +86,13 @@ public class DeskTests : IClassFixture<AppFixture>
     [InlineData("product", "入库通知单", "PrdMi")]
     [InlineData("receive", "收货单")]
     [InlineData("shipment", "出库通知单")]
-    public async Task ScanFindsTheBillAndSubmitStoresAnAuditedInspection(string desk, string billName, string billKey = null)
+    [InlineData("shipment", "出库通知单", null, true)]
+    public async Task ScanFindsTheBillAndSubmitStoresAnAuditedInspection(string desk, string billName, string billKey = null, bool lastExec = false)
     {
         var material = _app.Insert(new BdMaterial { Number = "M-" + desk, Name = "Part" });
         var item = AddItem("desk-" + desk, QmInspectBusinessType.ProcessCheck, QmInspectBindType.BindMaterial, material.Id);
-        var billNo = "DESK-" + desk + billKey;
+        var code = desk + billKey + (lastExec ? "-last" : "");
+        var billNo = "DESK-" + code;
         long billId, entryId;
         var status = desk is "firstArticle" or "inProcess" ? BdBarcodeStatus.Stock : BdBarcodeStatus.InventoryUnqualified;
         switch (billKey ?? desk)
@@ -117,10 +119,13 @@ public class DeskTests : IClassFixture<AppFixture>
                 break;
         }
 
-        var barcode = _app.Insert(new BdBarcode { Barcode = "BC-" + desk + billKey, Status = status, Qty = 4, SrcBillId = billId, SrcBillEntryId = entryId });
+        // A barcode last executed by the bill keeps another source bill.
+        var barcode = _app.Insert(lastExec
+            ? new BdBarcode { Barcode = "BC-" + code, Status = status, Qty = 4, SrcBillId = 1, SrcBillEntryId = 2, LastExecBillId = billId, LastExecBillEntryId = entryId }
+            : new BdBarcode { Barcode = "BC-" + code, Status = status, Qty = 4, SrcBillId = billId, SrcBillEntryId = entryId });
 
         var (_, wrong) = await _app.Get($"api/qmInspectDesk/{desk}ScanCode?scanCode=NOPE");
-        var (_, scanned) = await _app.Get($"api/qmInspectDesk/{desk}ScanCode?scanCode=BC-{desk}{billKey}");
+        var (_, scanned) = await _app.Get($"api/qmInspectDesk/{desk}ScanCode?scanCode=BC-{code}");
         var (submitStatus, _) = await _app.Post($"api/qmInspectDesk/{desk}Submit", new
         {
             billKey, billId, billEntryId = entryId, totalInspectQty = 4, totalSamplingQty = 2, totalUnqualifiedQty = 1,
