@@ -30,7 +30,7 @@ public class QmInspectBarcodeBuildService : BdBaseBarcodeBuildService, ITransien
         {
             // Quantity is the bill's InspectQty, a missing material id becomes 0, and container,
             // owner, auxiliary property and warehouse placement are all left empty.
-            var barcode = new BdBarcode
+            ret.Add(new BdBarcode
             {
                 FuncKey = modelKey,
                 SrcBillKey = "QmInspect",
@@ -58,8 +58,7 @@ public class QmInspectBarcodeBuildService : BdBaseBarcodeBuildService, ITransien
                 WhArea = null,
                 WhLocId = null,
                 WhLoc = null
-            };
-            ret.Add(barcode);
+            });
         }
 
         return ret;

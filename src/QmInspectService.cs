@@ -177,12 +177,12 @@ public class QmInspectService : QmBaseBillService<QmInspect>, IDynamicApiControl
     {
         // Builds one change per barcode entry and passes the whole list to the barcode service in
         // a single call.
-        var updateInfoes = entity.BarcodeEntries!.Select(barcodeEntry =>
+        var barcodeChanges = entity.BarcodeEntries!.Select(barcodeEntry =>
         {
             // Quantity (with Replace), batch, dates, area, location and owner come from the
             // barcode itself, and the change links back to this bill. Status becomes inspect-ok
             // only for a Qualified result and inspect-ng for any other result.
-            var unitBarcodeChange = new BdBarcodeChange
+            return new BdBarcodeChange
             {
                 OpTranId = null,
                 BarcodeId = barcodeEntry.BarcodeId,
@@ -207,10 +207,8 @@ public class QmInspectService : QmBaseBillService<QmInspect>, IDynamicApiControl
                 SrcOwnerId = null,
                 DestOwnerId = barcodeEntry.Barcode.OwnerId
             };
-
-            return unitBarcodeChange;
         }).ToList();
 
-        BarcodeService.UpdateBarcodeInfo(updateInfoes);
+        BarcodeService.UpdateBarcodeInfo(barcodeChanges);
     }
 }
