@@ -245,15 +245,15 @@ public class QmInspectDeskService : IDynamicApiController
     /// 获取检验项目
     /// </summary>
     /// <returns></returns>
-    private async Task<QmInspectItem> GetInspectItem(List<QmInspectDeskSubmitInspectEntryResult> result)
+    private async Task<QmInspectItem> GetInspectItem(List<QmInspectDeskSubmitInspectEntryResult> inspectEntryResults)
     {
         // A submit with no result rows is rejected before any other lookup.
-        if (result.Count <= 0)
+        if (inspectEntryResults.Count <= 0)
             throw Oops.Oh(L.Text["没有检验项目"]);
 
         // Only the first row's item id is used. BuildQmInspectEntries then throws for any row
         // whose entry is not among that item's entries.
-        var inspectItemId = result.First().InspectItemId;
+        var inspectItemId = inspectEntryResults.First().InspectItemId;
 
         // Loaded with IncludeNavCol(true), because BuildQmInspectEntries looks up each submitted
         // row among this item's Entries.
@@ -290,7 +290,9 @@ public class QmInspectDeskService : IDynamicApiController
             var entryId = YitIdHelper.NextId();
             // The new EntryId is kept in a local because every defect entry built below points
             // back to it through RelEntryId. All three levels also carry the bill Id passed in.
-            var inspectEntry = new QmInspectEntry
+            // The outer ToList runs this lambda at once. Ids are therefore generated, and unknown
+            // entries throw, during the BuildQmInspectEntries call itself.
+            return new QmInspectEntry
             {
                 EntryId = entryId,
                 Id = inspectId,
@@ -307,31 +309,32 @@ public class QmInspectDeskService : IDynamicApiController
                 InspectFloatValue = itemEntry.InspectFloatValue,                                // 浮动值
                 IsSpecial = itemEntry.IsSpecial,                                                // 特采标识
                 DefectEntries = entryResult.DefectProcesses?.GroupBy(process => process.DefectReasonId)
-                .Select((process, index2) =>
+                .Select((reasonGroup, reasonIndex) =>
                 {
                     // 构建不良品明细
-                    var itemEntryId = YitIdHelper.NextId();
+                    var defectEntryId = YitIdHelper.NextId();
                     // One defect entry is made per distinct reason, in order of first appearance,
                     // and the Select index gives its Seq. Example: processes (R1,P1), (R2,P2),
                     // (R1,P3) give R1 as Seq 1 holding P1 and P3 as Seq 1 and 2, and R2 as Seq 2
                     // holding P2. A null DefectProcesses leaves DefectEntries null, not empty, and
-                    // UnqualifiedQty is always 0 here.
-                    var defectEntry = new QmInspectDefectEntry
+                    // UnqualifiedQty is always 0 here. Its process entries link to it through
+                    // RelEntryId, which holds this defect entry's EntryId.
+                    return new QmInspectDefectEntry
                     {
-                        EntryId = itemEntryId,
+                        EntryId = defectEntryId,
                         Id = inspectId,
-                        Seq = index2 + 1,
+                        Seq = reasonIndex + 1,
                         RelEntryId = entryId,
-                        DefectReasonId = process.Key,
+                        DefectReasonId = reasonGroup.Key,
                         UnqualifiedQty = 0,
                         Memo = null,
-                        DefectProcessEntries = process.Select((p, index3) =>
+                        DefectProcessEntries = reasonGroup.Select((p, processIndex) =>
                             new QmInspectDefectProcessEntry             // 构建不良品信息
                             {
                                 EntryId = YitIdHelper.NextId(),         // 分录Id
                                 Id = inspectId,        // 检验单Id
-                                Seq = index3 + 1,                      // 序号
-                                RelEntryId = itemEntryId,              // 不良品明细关联Id
+                                Seq = processIndex + 1,                // 序号
+                                RelEntryId = defectEntryId,            // 不良品明细关联Id
                                 DefectProcessId = p.DefectProcessId,   // 缺陷处理方式Id
                                 DefectProcessNumber = p.DefectProcessNumber,   // 缺陷处理方式编码
                                 DefectProcessName = p.DefectProcessName,  // 缺陷处理方式名称
@@ -339,14 +342,8 @@ public class QmInspectDeskService : IDynamicApiController
                             }
                         ).ToList()
                     };
-                    // Its process entries link to it through RelEntryId, which holds this defect
-                    // entry's EntryId.
-                    return defectEntry;
                 }).ToList()
             };
-            // The outer ToList runs this lambda at once. Ids are therefore generated, and unknown
-            // entries throw, during the BuildQmInspectEntries call itself.
-            return inspectEntry;
         }).ToList();
     }
 
@@ -650,8 +647,8 @@ public class QmInspectDeskService : IDynamicApiController
         if (miEntry == null) throw Oops.Oh(L.Text["制令单分录Id: {0}不存在", input.BillEntryId]);
 
         // Recorded with BusinessType ProcessCheck. Every other field is filled from the same order
-        // header, order entry and input values as the first-article bill, including the
-        // 47-from-50-minus-3 style qualified quantity.
+        // header, order entry and input values as the first-article bill, including the qualified
+        // quantity as inspected minus unqualified.
         var inspect = new QmInspect
         {
             Id = YitIdHelper.NextId(),                     // 编码Id
