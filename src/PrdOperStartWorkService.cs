@@ -105,9 +105,9 @@ public class PrdOperStartWorkService : LanvirexBaseService<PrdOperStartWork>, ID
         // and the throw stops the delete before any row is removed.
         if (entity.OperReportId.HasValue)
         {
-            var dis = Rep.Change<PrdDispatch>().GetFirst(u => u.Id == entity.DispatchId);
+            var dispatch = Rep.Change<PrdDispatch>().GetFirst(u => u.Id == entity.DispatchId);
             var emp = Rep.Change<BdEmployee>().GetFirst(u => u.Id == entity.OperEmpId);
-            throw Oops.Bah(ErrorCodes.PrdErrorCode.PrdOperStartWork1001, dis.BillNo, emp.Name, entity.StartTime);
+            throw Oops.Bah(ErrorCodes.PrdErrorCode.PrdOperStartWork1001, dispatch.BillNo, emp.Name, entity.StartTime);
         }
     }
 

@@ -46,15 +46,15 @@ public class BarModelManageService : ITransient, IPrivateDependency
         if (Models.TryGetValue(modelKey, out var model))
             return model;
 
-        var option = ModelBarRep.GetFirst(u => u.ModelKey == modelKey);
-        if (option == null)
+        var modelBar = ModelBarRep.GetFirst(u => u.ModelKey == modelKey);
+        if (modelBar == null)
             throw Oops.Bah(BarErrorCode.BarModel1002, modelKey); // 条码模型不存在
         // Stored content that fails the JSON check raises BarModel1003 before deserialisation is
         // attempted.
-        if (!JSON.IsValid(option.ModelContent, false))
+        if (!JSON.IsValid(modelBar.ModelContent, false))
             throw Oops.Bah(BarErrorCode.BarModel1003, modelKey); // 条码模型配置不是有效的 JSON
 
-        model = JSON.Deserialize<BarModel>(option.ModelContent);
+        model = JSON.Deserialize<BarModel>(modelBar.ModelContent);
         // Two requests that miss at the same time can each load and store the model; the later
         // assignment replaces the earlier one.
         Models[modelKey] = model;

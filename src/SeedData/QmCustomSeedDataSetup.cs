@@ -87,7 +87,7 @@ public static class QmCustomSeedDataSetup
             var btnOrder = 0;
             // Buttons are numbered in the inner dictionary's enumeration order, so moving an entry
             // changes the sort order of the entries after it.
-            foreach (var btnPram in pair.Value)
+            foreach (var btnParam in pair.Value)
             {
                 // The counter restarts for each menu. For qmInspectItem, page gets 100, new gets
                 // 200, and export, the tenth entry, gets 1000.
@@ -96,9 +96,9 @@ public static class QmCustomSeedDataSetup
                 // "qmInspectProduct|qmInspect/page" keeps its own prefix, while qmInspectItem's
                 // "page" becomes "qmInspectItem/page". The parent is the matched menu's Id.
                 CustomSeedDataSetup.CheckAndInsertBtnMenu(
-                    btnPram.Key.Contains('/') ? btnPram.Key : entityName + "/" + btnPram.Key, // 前缀key已经包含了路径前缀，不需要重复处理前缀
+                    btnParam.Key.Contains('/') ? btnParam.Key : entityName + "/" + btnParam.Key, // 前缀key已经包含了路径前缀，不需要重复处理前缀
                     menu.Id,
-                    btnPram.Value,
+                    btnParam.Value,
                     btnOrder * 100
                 );
             }

@@ -90,7 +90,7 @@ public static class StkCustomSeedDataSetup
             var btnOrder = 0;
             // Sort values follow this dictionary's enumeration order. For stkInNotice, the 11
             // copied base keys plus 7 extras give values from 100 up to 1800.
-            foreach (var btnPram in pair.Value)
+            foreach (var btnParam in pair.Value)
             {
                 // The counter is local to each menu, so every menu's first button gets 100.
                 btnOrder++;
@@ -99,9 +99,9 @@ public static class StkCustomSeedDataSetup
                 // stkInNotice becomes "stkInNotice/barcodeMake". The remaining arguments are the
                 // found menu's Id, the caption and the computed order.
                 CustomSeedDataSetup.CheckAndInsertBtnMenu(
-                    btnPram.Key.Contains('/') ? btnPram.Key : entityName + "/" + btnPram.Key, // 前缀key已经包含了路径前缀，不需要重复处理前缀
+                    btnParam.Key.Contains('/') ? btnParam.Key : entityName + "/" + btnParam.Key, // 前缀key已经包含了路径前缀，不需要重复处理前缀
                     menu.Id,
-                    btnPram.Value,
+                    btnParam.Value,
                     btnOrder * 100
                 );
             }
